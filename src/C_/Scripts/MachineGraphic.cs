@@ -27,7 +27,7 @@ public class MachineGraphic : MonoBehaviour
 		{
 			Utilities.INTERFACE.Loader("Opening Portal");
 			Utilities.INTERFACE.Loader(true);
-			Slot.LevelAdd(Environment.ID, Slot.ID, 0);
+			Slot.LevelAdd(Environment.ID, Slot.ID, 0, 1);
 		}
 	}
 	public void FinishTeleport()
