@@ -23,7 +23,8 @@ static class Program
   back                  the back key (Escape) for one frame
   wait <seconds>        runs seconds/0.02 frames
   pause | resume        the application is paused / resumed
-  quit                  quits (as the end of input does)";
+  quit                  quits (as the end of input does)
+  a ; b                 commands joined by ';' run in the same frame (quick taps)";
 
     static GameGUI gui;
     static string last;
@@ -42,40 +43,47 @@ static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0)
-                continue;
-            int frames = Frames;
+            int frames = -1;
             last = null;
-            try
+            // Commands joined by ';' run in the same frame, as quick taps do.
+            foreach (string command in line.Split(';'))
             {
-                if (w[0] is "gui" or "click" or "scroll" or "machine")
-                    Covered(w);
-                switch (w[0])
+                string[] w = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length == 0)
+                    continue;
+                frames = Frames;
+                try
                 {
-                    case "help": Console.WriteLine(Help); continue;
-                    case "gui": Call(gui, w); break;
-                    case "machine": Call(Utilities.MACHINE.GetComponent<Machine>(), w); break;
-                    case "click":
-                        Transform item = Items(Section()).FirstOrDefault(t => t.name == w[1]);
-                        if (item == null)
-                            throw new ArgumentException("no item " + w[1] + " in the open menu");
-                        item.GetComponent<Button>().onClick.Invoke();
-                        break;
-                    case "scroll": Scroll().MoveTo(int.Parse(w[1])); break;
-                    case "tilt": Input.acceleration = new Vector3(float.Parse(w[1]), 0, 0); break;
-                    case "back": Input.PressKey(KeyCode.Escape); break;
-                    case "wait": frames = (int)Math.Round(double.Parse(w[1]) / 0.02); break;
-                    case "pause": PlayerLoop.Pause(true); break;
-                    case "resume": PlayerLoop.Pause(false); break;
-                    case "quit": return Quit();
-                    default: Console.WriteLine("error: unknown command " + w[0] + " (try help)"); continue;
+                    if (w[0] is "gui" or "click" or "scroll" or "machine")
+                        Covered(w);
+                    switch (w[0])
+                    {
+                        case "help": Console.WriteLine(Help); frames = -1; continue;
+                        case "gui": Call(gui, w); break;
+                        case "machine": Call(Utilities.MACHINE.GetComponent<Machine>(), w); break;
+                        case "click":
+                            Transform item = Items(Section()).FirstOrDefault(t => t.name == w[1]);
+                            if (item == null)
+                                throw new ArgumentException("no item " + w[1] + " in the open menu");
+                            item.GetComponent<Button>().onClick.Invoke();
+                            break;
+                        case "scroll": Scroll().MoveTo(int.Parse(w[1])); break;
+                        case "tilt": Input.acceleration = new Vector3(float.Parse(w[1]), 0, 0); break;
+                        case "back": Input.PressKey(KeyCode.Escape); break;
+                        case "wait": frames = (int)Math.Round(double.Parse(w[1]) / 0.02); break;
+                        case "pause": PlayerLoop.Pause(true); break;
+                        case "resume": PlayerLoop.Pause(false); break;
+                        case "quit": return Quit();
+                        default: Console.WriteLine("error: unknown command " + w[0] + " (try help)"); frames = -1; continue;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Error(e);
                 }
             }
-            catch (Exception e)
-            {
-                Error(e);
-            }
+            if (frames < 0)
+                continue;
             Run(frames);
             Print();
         }
@@ -185,6 +193,18 @@ static class Program
         return root.Find(path).GetComponent<Text>().text;
     }
 
+    static string X(string path)
+    {
+        GameObject o = GameObject.Find(path);
+        return o == null ? "-" : Mathf.RoundToInt(o.transform.position.x) + "," + Mathf.RoundToInt(o.transform.position.y);
+    }
+
+    static string Hex(Transform t)
+    {
+        Color c = t.renderer.material.color;
+        return Mathf.RoundToInt(c.r * 255).ToString("X2") + Mathf.RoundToInt(c.g * 255).ToString("X2") + Mathf.RoundToInt(c.b * 255).ToString("X2");
+    }
+
     static void Print()
     {
         StringBuilder o = new StringBuilder("--- screen ---\n");
@@ -201,6 +221,8 @@ static class Program
             Line("cargo", gui.screenCargo.fillAmount.ToString("0.00"));
             Vector3 position = Utilities.MACHINE.position;
             Line("machine", Mathf.RoundToInt(position.x) + " " + Mathf.RoundToInt(position.y));
+            Line("scenery", "clouds " + X("Environment/Cloud-0") + " " + X("Environment/Cloud-1") + " | terrains " + X("Player/Terrains/Terrain-0")
+                + " " + X("Player/Terrains/Terrain-1") + " | sky " + Hex(Utilities.SKY) + " | shell " + Hex(Utilities.SHELL));
             if (gui.Loader())
                 Line("loader", Text(gui.loader, "Progress/Value") + "% " + Text(gui.loader, "Status"));
             if (gui.Button())

@@ -1,0 +1,39 @@
+// Jobs 3 and 16: driving and flying, the scenery.
+public class DriveTests
+{
+    [Fact]
+    public void TiltDrivesBothWaysTouchFliesItUpThenItLandsAndFuelBurns()
+    {
+        Game game = Game.Saved();
+        game.Run("wait 2.5", "tilt 0.6", "wait 0.5", "tilt -0.6", "wait 1.5", "tilt 0", "wait 2", "machine AreaDown", "wait 2",
+            "machine AreaUp", "wait 6", "wait 30");
+        int[][] at = game.Screens.Skip(2).Select(Game.Machine).ToArray();
+        Assert.Equal(280, at[0][0]);
+        Assert.True(at[2][0] > 300);
+        Assert.True(at[4][0] < at[3][0]);
+        Assert.True(at[8][1] > 300);
+        Assert.True(Altitude(game.Screens[10]) > 50);
+        Assert.Equal(30, at[10][1]);
+        Assert.True(Altitude(game.Screens[12]) <= 0);
+        Assert.True(double.Parse(game["fuel"]) < double.Parse(Game.Line(game.Screens[2], "fuel")));
+    }
+
+    static int Altitude(string screen) => int.Parse(Game.Line(screen, "altitude").Replace("ft", ""));
+
+    [Fact]
+    public void CloudsDriftTerrainsFollowTheCameraAndColoursFollowTheHeight()
+    {
+        Game game = Game.Saved();
+        game.Ground(28, 1, 2);
+        game.Ground(28, 2, 2);
+        game.Run("wait 2.5", "wait 2", "machine AreaDown", "wait 3", "machine AreaUp", "wait 6", "machine Drill 2", "wait 2");
+        string[] scenery = game.Screens.Select(s => Game.Line(s, "scenery")).ToArray();
+        string[] surface = scenery[2].Split(" | "), high = scenery[5].Split(" | "), deep = scenery[8].Split(" | ");
+        Assert.NotEqual(surface[0], scenery[3].Split(" | ")[0]);
+        Assert.NotEqual(surface[1], high[1]);
+        Assert.NotEqual(surface[2], high[2]);
+        Assert.Equal(surface[3], high[3]);
+        Assert.NotEqual(surface[3], deep[3]);
+        Assert.Equal(surface[2], scenery[7].Split(" | ")[2]);
+    }
+}
