@@ -4,7 +4,11 @@ using System.Diagnostics;
 // and reads back the screens it prints. "sleep <ms>" lets real time pass between two commands.
 public sealed class Game
 {
-    public readonly string Data = Directory.CreateTempSubdirectory("nematode-").FullName;
+    static readonly string Root = Directory.CreateTempSubdirectory("nematode-").FullName;
+    static int count;
+    public readonly string Data = Directory.CreateDirectory(Path.Combine(Root, Interlocked.Increment(ref count).ToString())).FullName;
+
+    static Game() => AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
     public string Output = "";
 
     // A game started once, its tutorial closed, quit and saved, as a returning player has it.
