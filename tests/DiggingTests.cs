@@ -65,6 +65,22 @@ public class DiggingTests
         Assert.Equal("1.00", game["cargo"]);
     }
 
+    [Fact]
+    public void TheTitanDrillGoesThroughGraniteAndTheShieldTakesNoDamage()
+    {
+        Game game = Game.Saved();
+        game.Own("nematode_drill_titan");
+        game.Own("nematode_hull_invulnerability");
+        game.Save("history", "earth_30,earth_31");
+        game.Ground(28, 1, 31);
+        game.Ground(28, 2, 30);
+        game.Ground(28, 3, 5);
+        game.Run("wait 2.5", "machine Drill 2", "wait 4");
+        Assert.Equal(new[] { 280, -210 }, Game.Machine(game.Screen));
+        Assert.Equal("0.57", game["hull"]);
+        Assert.DoesNotContain("popup: Ouch", game.Output);
+    }
+
     // A saved game with the machine standing in a shaft on row 88 of level 0, earth below it down to the level's end.
     static Game NearTheBottom()
     {
