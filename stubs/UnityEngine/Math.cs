@@ -125,9 +125,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random();
-        static int s;
-        public static int seed { get => s; set => rng = new System.Random(s = value); }
+        static readonly System.Random rng = new System.Random();
         public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min;
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
     }
