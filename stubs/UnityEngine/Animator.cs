@@ -21,7 +21,6 @@ namespace UnityEngine
     public struct AnimationInfo
     {
         public AnimationClip clip;
-        public float weight;
     }
 
     public sealed class Animator : Behaviour
@@ -42,7 +41,7 @@ namespace UnityEngine
 
         internal override void Cloned() => bools = new Dictionary<string, bool>(bools);
 
-        static AnimationInfo[] Info(string state) => new[] { new AnimationInfo { clip = new AnimationClip { name = state }, weight = 1 } };
+        static AnimationInfo[] Info(string state) => new[] { new AnimationInfo { clip = new AnimationClip { name = state } } };
 
         internal void Tick()
         {
