@@ -31,10 +31,6 @@ namespace Soomla {
 			File.WriteAllLines( path, lines );
 		}
 
-		internal static void Reload () {
-			path = null;
-		}
-
 		public static string GetValue ( string key ) {
 			string value;
 			Values().TryGetValue( key, out value );

@@ -171,7 +171,6 @@ namespace Soomla.Store {
 
 	public static class SoomlaStore {
 		public static void Initialize ( IStoreAssets storeAssets ) {
-			KeyValueStorage.Reload();
 			StoreInfo.SetStoreAssets( storeAssets );
 			StoreEvents.OnSoomlaStoreInitialized();
 		}
