@@ -113,7 +113,7 @@ static class Scene
                 .AddState("Teleport", "Teleporting", "Teleport", "FinishTeleport")
                 .AddState("Rotate", "Rotate", "Flip")
                 .AddState("Drilling-Down", "Drill-Down")
-                .AddState("Fly", "Fly"));
+                .AddState("Fly", "Fly").AddLoop("Fly", "FlyLoop"));
 
         // GUI
         P(g, "Area");

@@ -5,16 +5,19 @@ public class DriveTests
     public void TiltDrivesBothWaysTouchFliesItUpThenItLandsAndFuelBurns()
     {
         Game game = Game.Saved();
-        game.Run("wait 2.5", "tilt 0.6", "wait 0.5", "tilt -0.6", "wait 1.5", "tilt 0", "wait 2", "machine AreaDown", "wait 2",
-            "machine AreaUp", "wait 6", "wait 30");
+        game.Save("upgrade.nematode_speed_tracks", "nematode_speed_tracks_4");
+        game.Run("wait 2.5", "tilt 0.6", "tilt 0", "wait 2", "machine AreaDown", "wait 2", "machine AreaUp", "wait 6",
+            "tilt 0.6", "tilt -0.6", "wait 1.5", "tilt 0", "wait 30");
         int[][] at = game.Screens.Skip(2).Select(Game.Machine).ToArray();
         Assert.Equal(280, at[0][0]);
-        Assert.True(at[2][0] > 300);
-        Assert.True(at[4][0] < at[3][0]);
-        Assert.True(at[8][1] > 300);
-        Assert.True(Altitude(game.Screens[10]) > 50);
-        Assert.Equal(30, at[10][1]);
-        Assert.True(Altitude(game.Screens[12]) <= 0);
+        Assert.True(at[1][0] > 300);
+        Assert.True(at[5][1] > 300);
+        Assert.True(Altitude(game.Screens[7]) > 50);
+        Assert.Equal(30, at[7][1]);
+        Assert.True(Altitude(game.Screens[9]) <= 0);
+        // The tracks upgrade drives it at least as far after landing as before the flight.
+        Assert.True(at[8][0] - at[7][0] >= at[1][0] - at[0][0]);
+        Assert.True(at[10][0] < at[9][0]);
         Assert.True(double.Parse(game["fuel"]) < double.Parse(Game.Line(game.Screens[2], "fuel")));
     }
 

@@ -14,6 +14,15 @@ namespace UnityEngine
             states.Add((state, boolParameter, events));
             return this;
         }
+
+        // A looping state: its clip, a second long, sends the event at the end of each loop while the state lasts.
+        internal readonly Dictionary<string, string> loops = new Dictionary<string, string>();
+
+        public AnimatorController AddLoop(string state, string loopEvent)
+        {
+            loops[state] = loopEvent;
+            return this;
+        }
     }
 
     public class AnimationClip : Object { }
@@ -28,6 +37,7 @@ namespace UnityEngine
         Dictionary<string, bool> bools = new Dictionary<string, bool>();
         RuntimeAnimatorController controller;
         AnimationInfo[] info = Info("Idle");
+        float time;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -50,11 +60,13 @@ namespace UnityEngine
             foreach (var st in c.states)
                 if (st.param != null && GetBool(st.param)) { s = st.state; break; }
             if (s != info[0].clip.name) Enter(s);
+            else if (c.loops.TryGetValue(s, out string e) && (time += Time.deltaTime) >= 1f) { time = 0; PlayerLoop.SendAll(go, e, null); }
         }
 
         void Enter(string state)
         {
             info = Info(state);
+            time = 0;
             if (controller is AnimatorController c)
                 foreach (var st in c.states)
                     if (st.state == state) foreach (var e in st.events) PlayerLoop.SendAll(go, e, null);
