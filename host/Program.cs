@@ -59,7 +59,12 @@ static class Program
                     switch (w[0])
                     {
                         case "help": Console.WriteLine(Help); frames = -1; continue;
-                        case "gui": Call(gui, w); break;
+                        case "gui":
+                            // The building button is slid off the screen away from a building, the Return button closes with its menu.
+                            if (w[1] == "ButtonUp" && !gui.Button() || w[1] == "Return" && !gui.Menu())
+                                throw new InvalidOperationException(w[1] == "Return" ? "no menu is open" : "the button is not shown");
+                            Call(gui, w);
+                            break;
                         case "machine": Call(Utilities.MACHINE.GetComponent<Machine>(), w); break;
                         case "click":
                             Transform item = Items(Section()).FirstOrDefault(t => t.name == w[1]);

@@ -25,8 +25,16 @@ public class BuildingTests
         Game game = Game.Saved();
         game.Save("nematode_x", "440");
         game.Save("nematode_cargo", "earth_10,earth_11");
-        game.Run("wait 2.5", "gui ButtonUp", "gui ButtonUp");
+        game.Refused = new[] { "error: the button is not shown (InvalidOperationException)" };
+        game.Run("wait 2.5", "tilt -0.6", "wait 1", "tilt 0", "wait 2", "gui ButtonUp");
         Assert.Equal("Sell All", Game.Line(game.Screens[2], "button"));
+        Assert.Null(game["button"]);
+        Assert.Contains(game.Refused[0], game.Output);
+        Assert.Equal("100", game["money"]);
+        Assert.Equal("0.20", game["cargo"]);
+
+        game.Save("nematode_x", "440");
+        game.Run("wait 2.5", "gui ButtonUp", "gui ButtonUp");
         Assert.Equal("128", Game.Line(game.Screens[3], "money"));
         Assert.Equal("0.00", Game.Line(game.Screens[3], "cargo"));
         Assert.Equal("Cargo is empty!", game["popup"]);

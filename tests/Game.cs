@@ -10,6 +10,8 @@ public sealed class Game
 
     static Game() => AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
     public string Output = "";
+    // The error lines of refused taps that a test expects; any other error fails it.
+    public string[] Refused = { };
 
     // A game started once, its tutorial closed, quit and saved, as a returning player has it.
     public static Game Saved()
@@ -36,7 +38,7 @@ public sealed class Game
         host.StandardInput.Close();
         Assert.True(host.WaitForExit(120000), "the game did not quit");
         Output = output.Result;
-        Assert.DoesNotContain("error:", Output);
+        Assert.All(Output.Split('\n').Where(l => l.StartsWith("error:")), l => Assert.Contains(l, Refused));
         return Output;
     }
 
