@@ -55,10 +55,14 @@ public class StartTests
     public void BackKeyAsksToQuitOrGoesBackAndQuitEndsTheGame()
     {
         Game game = Game.Saved();
-        game.Run("wait 2.5", "back", "back", "gui Settings", "gui Help artifacts", "back", "back", "back", "gui Quit", "wait 1");
-        string[] menus = game.Screens.Skip(3).Select(s => Game.Line(s, "menu")).ToArray();
+        game.Run("wait 2.5", "tilt 0.6", "tilt 0", "wait 2", "back", "back", "gui Settings", "gui Help artifacts", "back", "back", "back",
+            "gui Quit", "gui Return", "tilt 0.6", "wait 2");
+        string[] menus = game.Screens.Skip(6).Select(s => Game.Line(s, "menu")).ToArray();
         Assert.Equal(new[] { "Quit game! [Exit to game]", null, "Settings [Exit to game]", "Artifacts [Back]",
             "Settings [Exit to game]", null, "Quit game! [Exit to game]" }, menus);
-        Assert.Contains("nematode_x=280", File.ReadAllLines(Path.Combine(game.Data, "soomla.kv")));
+        // Quit saved where the last screen showed the machine, and ended the game: the taps after it did nothing.
+        string x = File.ReadAllLines(Path.Combine(game.Data, "soomla.kv")).Last(l => l.StartsWith("nematode_x="))[11..];
+        Assert.NotEqual(280, Game.Machine(game.Screen)[0]);
+        Assert.Equal(Game.Machine(game.Screen)[0], (int)Math.Round(double.Parse(x)));
     }
 }

@@ -37,15 +37,11 @@ namespace Soomla.Levelup {
 	}
 
 	public class Score {
-		public string ID;
-		public double TempScore { get; set; }
-
 		public Score ( string id ) {
-			ID = id;
 		}
 
 		public double GetTempScore () {
-			return TempScore;
+			return 0;
 		}
 	}
 

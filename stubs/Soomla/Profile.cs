@@ -5,7 +5,6 @@ namespace Soomla.Profile {
 	public enum Provider { FACEBOOK }
 
 	public class UserProfile {
-		public Provider Provider;
 	}
 
 	public static class ProfileEvents {
@@ -19,7 +18,7 @@ namespace Soomla.Profile {
 
 		public static void Login ( Provider provider ) {
 			KeyValueStorage.SetValue( "login." + provider, "true" );
-			ProfileEvents.OnLoginFinished( new UserProfile { Provider = provider }, "" );
+			ProfileEvents.OnLoginFinished( new UserProfile(), "" );
 		}
 
 		public static void Logout ( Provider provider ) {

@@ -14,12 +14,7 @@ namespace Soomla.Store {
 	}
 
 	public class PurchaseWithMarket : PurchaseType {
-		public string ProductId;
-		public double Price;
-
 		public PurchaseWithMarket ( string productId, double price ) {
-			ProductId = productId;
-			Price = price;
 		}
 	}
 
@@ -34,13 +29,9 @@ namespace Soomla.Store {
 	}
 
 	public abstract class VirtualItem {
-		public string Name;
-		public string Description;
 		public string ItemId;
 
 		protected VirtualItem ( string name, string description, string itemId ) {
-			Name = name;
-			Description = description;
 			ItemId = itemId;
 		}
 

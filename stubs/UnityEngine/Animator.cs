@@ -41,7 +41,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
-            get => controller;
             set { controller = value; info = Info("Idle"); }
         }
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;

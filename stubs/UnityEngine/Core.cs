@@ -66,7 +66,7 @@ namespace UnityEngine
         internal bool active = true, asset;
         public int layer;
 
-        public GameObject(string name = "New Game Object") : this(name, null) { }
+        public GameObject(string name) : this(name, null) { }
         internal GameObject(string n, Transform p)
         {
             name = n;

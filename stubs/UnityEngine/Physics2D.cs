@@ -11,8 +11,7 @@ namespace UnityEngine
 
     public sealed class BoxCollider2D : Collider2D
     {
-        public Vector2 size = new Vector2(1, 1), center;
-        internal Vector2 Center() => (Vector2)transform.position + center;
+        public Vector2 size = new Vector2(1, 1);
     }
 
     public class Collision2D
@@ -50,7 +49,7 @@ namespace UnityEngine
             var ins = new List<BoxCollider2D>();
             if (box is not null && box.enabled)
             {
-                Vector2 h = box.size / 2, p = box.Center();
+                Vector2 h = box.size / 2, p = box.transform.position;
                 near.Clear();
                 Transform last = null;
                 Vector3 o = default;
@@ -59,14 +58,14 @@ namespace UnityEngine
                     if (ReferenceEquals(c.go, go) || c.destroyed || !c.enabled) continue;
                     var ct = c.go.tr;
                     if (!ReferenceEquals(ct.par, last)) o = (last = ct.par) is null ? default : last.position;
-                    if (Math.Abs(p.x - o.x - ct.lp.x - c.center.x) > h.x + c.size.x / 2 + 50 || Math.Abs(p.y - o.y - ct.lp.y - c.center.y) > h.y + c.size.y / 2 + 50) continue;
+                    if (Math.Abs(p.x - o.x - ct.lp.x) > h.x + c.size.x / 2 + 50 || Math.Abs(p.y - o.y - ct.lp.y) > h.y + c.size.y / 2 + 50) continue;
                     if (!c.go.asset && c.go.activeInHierarchy) near.Add(c);
                 }
                 if (dynamic)
                     foreach (var c in near)
                     {
                         if (c.isTrigger) continue;
-                        Vector2 d = box.Center() - c.Center();
+                        Vector2 d = box.transform.position - c.transform.position;
                         float ox = h.x + c.size.x / 2 - Math.Abs(d.x), oy = h.y + c.size.y / 2 - Math.Abs(d.y);
                         if (ox <= 0 || oy <= 0) continue;
                         if (ox < oy)
@@ -82,10 +81,10 @@ namespace UnityEngine
                             if (velocity.y * s < 0) velocity.y = 0;
                         }
                     }
-                p = box.Center();
+                p = box.transform.position;
                 foreach (var c in near)
                 {
-                    Vector2 d = p - c.Center();
+                    Vector2 d = p - (Vector2)c.transform.position;
                     float ox = h.x + c.size.x / 2 - Math.Abs(d.x), oy = h.y + c.size.y / 2 - Math.Abs(d.y);
                     if (c.isTrigger) { if (ox > 0 && oy > 0) ins.Add(c); }
                     else if (dynamic && ox > -0.01f && oy > -0.01f) now.Add(c);
