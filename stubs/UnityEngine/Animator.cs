@@ -8,6 +8,7 @@ namespace UnityEngine
     public sealed class AnimatorController : RuntimeAnimatorController
     {
         internal readonly List<(string state, string param, string[] events)> states = new List<(string, string, string[])>();
+        internal readonly Dictionary<string, string> loops = new Dictionary<string, string>();
 
         public AnimatorController AddState(string state, string boolParameter, params string[] events)
         {
@@ -16,8 +17,6 @@ namespace UnityEngine
         }
 
         // A looping state: its clip, a second long, sends the event at the end of each loop while the state lasts.
-        internal readonly Dictionary<string, string> loops = new Dictionary<string, string>();
-
         public AnimatorController AddLoop(string state, string loopEvent)
         {
             loops[state] = loopEvent;
