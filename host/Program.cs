@@ -51,14 +51,14 @@ static class Program
                 string[] w = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (w.Length == 0)
                     continue;
-                frames = Frames;
+                int run = Frames;
                 try
                 {
                     if (w[0] is "gui" or "click" or "scroll" or "machine")
                         Covered(w);
                     switch (w[0])
                     {
-                        case "help": Console.WriteLine(Help); frames = -1; continue;
+                        case "help": Console.WriteLine(Help); continue;
                         case "gui":
                             // The building button is slid off the screen away from a building, the Return button closes with its menu.
                             if (w[1] == "ButtonUp" && !gui.Button() || w[1] == "Return" && !gui.Menu())
@@ -75,17 +75,19 @@ static class Program
                         case "scroll": Scroll().MoveTo(int.Parse(w[1])); break;
                         case "tilt": Input.acceleration = new Vector3(float.Parse(w[1]), 0, 0); break;
                         case "back": Input.PressKey(KeyCode.Escape); break;
-                        case "wait": frames = (int)Math.Round(double.Parse(w[1]) / 0.02); break;
+                        case "wait": run = (int)Math.Round(double.Parse(w[1]) / 0.02); break;
                         case "pause": PlayerLoop.Pause(true); break;
                         case "resume": PlayerLoop.Pause(false); break;
                         case "quit": return Quit();
-                        default: Console.WriteLine("error: unknown command " + w[0] + " (try help)"); frames = -1; continue;
+                        default: Console.WriteLine("error: unknown command " + w[0] + " (try help)"); continue;
                     }
                 }
                 catch (Exception e)
                 {
                     Error(e);
                 }
+                // The line runs the longest of its commands' frames.
+                frames = Math.Max(frames, run);
             }
             if (frames < 0)
                 continue;
