@@ -118,6 +118,18 @@ public class DiggingTests
     }
 
     [Fact]
+    public void TheNextLevelIsGeneratedWhileABlastsPiecesAreStillInTheGround()
+    {
+        Game game = NearTheBottom();
+        game.Save("balance.thermite", "1");
+        game.Save("balance.dynamite", "1");
+        // The thermite drops the machine down the shaft; the dynamite goes off on the frame before it reaches row 90.
+        game.Run("wait 2.5", "gui MyInventory", "click thermite", "wait 0.02", "gui MyInventory", "click dynamite", "wait 1");
+        Assert.Equal(new[] { 280, -7193 }, Game.Machine(game.Screens[5]));
+        Assert.Contains("New land is scanned...", Game.Line(game.Screens[7], "loader"));
+    }
+
+    [Fact]
     public void InventoryItemsRefillRepairBlastAndTeleportOnceEach()
     {
         Game game = Game.Saved();
@@ -128,8 +140,8 @@ public class DiggingTests
         for (int y = 5; y < 9; y++)
             game.Ground(28, y, 2);
         game.Run("wait 2.5", "gui MyInventory", "click fast_refill", "gui MyInventory", "click fast_repair", "gui MyInventory",
-            "click thermite", "wait 1", "gui MyInventory", "click dynamite", "wait 1", "gui MyInventory", "click c4", "wait 1",
-            "gui MyInventory", "click teleporter ; click teleporter", "wait 3");
+            "click thermite", "wait 1", "gui MyInventory", "click dynamite ; pause", "resume ; wait 1", "gui MyInventory", "click c4",
+            "wait 1", "gui MyInventory", "click teleporter ; click teleporter", "wait 3");
         Assert.Equal(6, game.Screens[3].Split('\n').Count(l => l.StartsWith("item: ")));
         Assert.Equal("0.45", Game.Line(game.Screens[4], "fuel"));
         Assert.Equal("0.45", Game.Line(game.Screens[6], "hull"));

@@ -19,6 +19,11 @@ public class DriveTests
         Assert.True(at[8][0] - at[7][0] >= at[1][0] - at[0][0]);
         Assert.True(at[10][0] < at[9][0]);
         Assert.True(double.Parse(game["fuel"]) < double.Parse(Game.Line(game.Screens[2], "fuel")));
+
+        // Driving left tops out at the jet's 800 a second, as driving right does: 400 in half a second.
+        game.Save("nematode_x", "1900");
+        game.Run("wait 2.5", "tilt -0.6", "wait 3", "wait 0.5");
+        Assert.InRange(Game.Machine(game.Screens[4])[0] - Game.Machine(game.Screen)[0], 390, 410);
     }
 
     static int Altitude(string screen) => int.Parse(Game.Line(screen, "altitude").Replace("ft", ""));

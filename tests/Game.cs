@@ -25,11 +25,12 @@ public sealed class Game
 
     public string Run(params string[] commands)
     {
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
         start.ArgumentList.Add(Data);
         using Process host = Process.Start(start);
         Task<string> output = host.StandardOutput.ReadToEndAsync();
+        Task<string> errors = host.StandardError.ReadToEndAsync();
         foreach (string command in commands)
             if (command.StartsWith("sleep "))
                 Thread.Sleep(int.Parse(command[6..]));
@@ -38,6 +39,8 @@ public sealed class Game
         host.StandardInput.Close();
         Assert.True(host.WaitForExit(120000), "the game did not quit");
         Output = output.Result;
+        // A script's exception is logged, as Unity logs it, and fails the run.
+        Assert.Equal("", errors.Result);
         Assert.All(Output.Split('\n').Where(l => l.StartsWith("error:")), l => Assert.Contains(l, Refused));
         return Output;
     }

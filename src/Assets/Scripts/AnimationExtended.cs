@@ -53,11 +53,18 @@ namespace UnityEngine {
 			properties.color = color;
 			properties.damp = damp;
 			if (!damp) {
-				Color pos;
-				if (graphic) {
+				Color pos = color;
+				if (graphic && GetComponent<Graphic>() != null) {
 					pos = GetComponent<Graphic>().color;
-				} else {
+				} else if (graphic == false && renderer != null) {
 					pos = renderer.material.color;
+				}
+				if (instead == false || queue.Count < 1 || queue[0].type != properties.type) {
+					foreach (AnimationExtendedProperties queued in queue) {
+						if (queued.type == properties.type) {
+							pos = queued.color;
+						}
+					}
 				}
 				properties.distance = Mathf.Max(
 					Mathf.Abs(pos.r - color.r),
@@ -82,6 +89,13 @@ namespace UnityEngine {
 					pos = GetComponent<RectTransform>().anchoredPosition3D;
 				} else {
 					pos = transform.localPosition;
+				}
+				if (instead == false || queue.Count < 1 || queue[0].type != properties.type) {
+					foreach (AnimationExtendedProperties queued in queue) {
+						if (queued.type == properties.type) {
+							pos = queued.position;
+						}
+					}
 				}
 				properties.distance = (pos - position).magnitude;
 			}
@@ -109,7 +123,11 @@ namespace UnityEngine {
 			}
 		}
 		void Queue () {
-			queue.RemoveAt(0);
+			if (queue.Count > 0) {
+				queue.RemoveAt(0);
+			}
+			dampVector = Vector3.zero;
+			dampColor = new Color();
 			if (queue.Count > 0) {
 				animating = queue[0].time;
 			}

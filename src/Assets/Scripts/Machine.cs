@@ -839,8 +839,9 @@ public class Machine : MonoBehaviour {
 		// Detect danger
 		if ( Tile.IsDanger( Slot.TILE, type ) ) {
 			JSONItem danger = Tile.Danger( Slot.TILE, type );
+			bool known = Player.InHistory( Slot.TILE + "_" + type );
 			
-			if ( Player.InHistory( Slot.TILE + "_" + type ) == false ) {
+			if ( known == false ) {
 				Utilities.INTERFACE.Settings();
 				Utilities.INTERFACE.Help( "dangers", danger.icon, false );
 				Player.HistoryAdd( Slot.TILE + "_" + type );
@@ -850,7 +851,7 @@ public class Machine : MonoBehaviour {
 				switch ( danger.custom[ "Type" ].ToString() ) {
 					case "damage":
 						if ( FEATURES[ "hull_invulnerability" ] == false ) {
-							if ( Player.InHistory( Slot.TILE + "_" + type ) ) {
+							if ( known ) {
 								Utilities.INTERFACE.Popup( "Ouch! Be careful", 0.4f, 200 );
 							}
 							int damage = (int) danger.custom[ "Damage" ];
@@ -907,7 +908,9 @@ public class Machine : MonoBehaviour {
 		if ( Advertisement.IsReady( "rewardedVideoZone" ) ) {
 			Advertisement.Show( "rewardedVideoZone", new ShowOptions {
 				resultCallback = result => {
-					Repair();
+					if ( result == ShowResult.Finished ) {
+						Repair();
+					}
 				}
 			} );
 		}
@@ -1065,7 +1068,7 @@ public class Machine : MonoBehaviour {
 					Utilities.INTERFACE.Board( true );
 				}
 			}
-			else if ( Utilities.INTERFACE.Board() ) {
+			else if ( Utilities.INTERFACE.Board() && Machine.Hull( Machine.ID ) > 20 ) {
 				Utilities.INTERFACE.Board( false );
 			}
 
@@ -1173,7 +1176,7 @@ public class Machine : MonoBehaviour {
 						}
 						
 						Utilities.ANIMATOR.SetBool( "Tracking", true );
-						vector.x = Mathf.Min( vector.x + axisHorizontal * ( fast ? 2 : 1 ) * speed * Time.deltaTime, UPGRADES[ "speed_fly" ] );
+						vector.x = Mathf.Clamp( vector.x + axisHorizontal * ( fast ? 2 : 1 ) * speed * Time.deltaTime, -UPGRADES[ "speed_fly" ], UPGRADES[ "speed_fly" ] );
 						if ( Mathf.Abs( vector.x ) < 10 && collisions[ "bottom" ] && collisions[ "left" ] == false && collisions[ "right" ] == false ) {
 							rigidbody2D.gravityScale = 0;
 						}
@@ -1195,8 +1198,7 @@ public class Machine : MonoBehaviour {
 						Utilities.ANIMATOR.SetBool( "Fly", false );
 						Drill( tile );
 					}
-					
-					if ( collisions[ "bottom" ] ) {
+					else if ( collisions[ "bottom" ] ) {
 						if ( Utilities.ANIMATOR.GetBool( "Drill-Down" ) == false 
 							&& Utilities.ANIMATOR.GetBool( "Fly" ) == false ) {
 							string animation = Utilities.ANIMATOR.GetCurrentAnimationClipState( 0 )[ 0 ].clip.name;

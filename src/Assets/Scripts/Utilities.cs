@@ -184,7 +184,7 @@ public static class Utilities {
 			}
 		}
 	}
-	public static string RewardIt (string id) {
+	public static string RewardIt (string id, bool give = true) {
 		JSONItem reward = Reward(id);
 		VirtualItemReward item_reward = new VirtualItemReward(
 			id,
@@ -208,9 +208,13 @@ public static class Utilities {
 				}
 				now = now.AddSeconds(reward_reset);
 				string value = now.ToString("yyyy/MM/dd HH:mm:ss");
-				KeyValueStorage.SetValue(id + "_reset", value);
+				if (give) {
+					KeyValueStorage.SetValue(id + "_reset", value);
+				}
 			}
-			item_reward.Give();
+			if (give) {
+				item_reward.Give();
+			}
 			return string.Empty;
 		}
 	}

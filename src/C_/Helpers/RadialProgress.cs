@@ -39,7 +39,7 @@ public class RadialProgress : MonoBehaviour
 			if(value > 0)		calculate = 1;
 		}
 
-		calculate = Mathf.SmoothDamp(radial.fillAmount, value, ref velocity, 0.3f);
+		calculate = Mathf.SmoothDamp(radial.fillAmount, calculate, ref velocity, 0.3f);
 
 		radial.fillAmount = calculate;
 

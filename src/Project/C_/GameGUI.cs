@@ -253,7 +253,7 @@ public class GameGUI : MonoBehaviour
                         {
                             amount = cash / (int)resource.price;
                             life += amount;
-                            pays = cash;
+                            pays = amount * (int)resource.price;
                         }
                         else
                             life = Machine.UPGRADES["fuel_capacity"];
@@ -287,7 +287,7 @@ public class GameGUI : MonoBehaviour
                         {
                             amount = cash / (int)resource.price;
                             life += amount;
-                            pays = cash;
+                            pays = amount * (int)resource.price;
                         }
                         else
                             life = Machine.UPGRADES["hull_resistance"];
@@ -507,7 +507,7 @@ public class GameGUI : MonoBehaviour
                             break;
 
                         case "ad_reward":
-                            string error = Utilities.RewardIt(id);
+                            string error = Utilities.RewardIt(id, false);
                             if (error != string.Empty)
                             {
                                 Popup(error);
@@ -520,7 +520,8 @@ public class GameGUI : MonoBehaviour
                                     {
                                         resultCallback = result =>
                                         {
-                                            Utilities.RewardIt(id);
+                                            if (result == ShowResult.Finished)
+                                                Utilities.RewardIt(id);
                                             RewardProgress(child, id);
                                         }
                                     });

@@ -60,7 +60,6 @@ public class Slot : MonoBehaviour
 			Level previous = (Level)Utilities.UNIVERSE.InnerWorldsMap[environment].InnerWorldsMap[environment+"_"+ID];
 			previous.End(false);
 		}
-		ID = id;
 		TILE = Utilities.HELP["Environments"][environment]["Slots"][id]["Type"].Value;
 		int x = Mathf.RoundToInt(0.5f - Utilities.MACHINE.position.y / 80) - 1;
 		if(x < 0)
@@ -70,6 +69,7 @@ public class Slot : MonoBehaviour
 		Utilities.INTERFACE.Loader(true);
 		
 		LevelAdd(environment,id,current,current + 1);
+		ID = id;
 		//setup data
 		SPRITES = Tile.Sprites(TILE);
 		GAPS = Resources.LoadAll<Sprite>("Graphics/Tiles/"+TILE+"/Gaps");
@@ -140,9 +140,9 @@ public class Slot : MonoBehaviour
 			int current = Mathf.FloorToInt(depth/100);
 			foreach(Transform child in Utilities.SLOT)
 			{
-				if(child.name != "Level-"+current)
+				if(child.name != "Level-"+current && child.name.StartsWith("Level-"))
 				{
-					LevelRemove(environment,id,int.Parse(child.name.Substring(6)),true);
+					LevelRemove(environment,ID,int.Parse(child.name.Substring(6)),true);
 				}
 			}
 		}
@@ -383,7 +383,8 @@ public class Slot : MonoBehaviour
 			TilesHurry();
 		foreach(Transform child in Utilities.SLOT)
 		{
-			LevelRemove(Environment.ID,ID,int.Parse(child.name.Substring(6)),false);
+			if(child.name.StartsWith("Level-"))
+				LevelRemove(Environment.ID,ID,int.Parse(child.name.Substring(6)),false);
 		}
 	}
 

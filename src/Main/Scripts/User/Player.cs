@@ -310,9 +310,9 @@ public class Player : MonoBehaviour
 	public static void Score(int value, bool save = false)
 	{
 		if(save)
-			Soomla.KeyValueStorage.SetValue("score",score.ToString());
+			Soomla.KeyValueStorage.SetValue("score",Score().ToString());
 		else
-			score += value;
+			score = Score() + value;
 	}
 	#endregion
 
