@@ -56,10 +56,10 @@ namespace UnityEngine {
 				Color pos = color;
 				if (graphic && GetComponent<Graphic>() != null) {
 					pos = GetComponent<Graphic>().color;
-				} else if (graphic == false && renderer != null) {
+				} else if (!graphic && renderer != null) {
 					pos = renderer.material.color;
 				}
-				if (instead == false || queue.Count < 1 || queue[0].type != properties.type) {
+				if (!instead || queue.Count < 1 || queue[0].type != properties.type) {
 					foreach (AnimationExtendedProperties queued in queue) {
 						if (queued.type == properties.type) {
 							pos = queued.color;
@@ -90,7 +90,7 @@ namespace UnityEngine {
 				} else {
 					pos = transform.localPosition;
 				}
-				if (instead == false || queue.Count < 1 || queue[0].type != properties.type) {
+				if (!instead || queue.Count < 1 || queue[0].type != properties.type) {
 					foreach (AnimationExtendedProperties queued in queue) {
 						if (queued.type == properties.type) {
 							pos = queued.position;
