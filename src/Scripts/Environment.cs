@@ -30,11 +30,11 @@ public class Environment:MonoBehaviour {
     public static List<JSONItem> All() {
         List<JSONItem> environments = new List<JSONItem>();
 
-        foreach(string s in Utilities.HELP["Environments"].Keys) {
-            JSONItem a = Environment.Single(s);
-            a.id = s;
+        foreach(string id in Utilities.HELP["Environments"].Keys) {
+            JSONItem environment = Environment.Single(id);
+            environment.id = id;
 
-            environments.Add(a);
+            environments.Add(environment);
         }
 
         return environments;

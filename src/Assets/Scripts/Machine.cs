@@ -820,8 +820,8 @@ public class Machine : MonoBehaviour {
 				case "random":
 					int priceFrom = (int) artifact.custom[ "Price-From" ];
 					Player.Score( priceFrom );
-					int priceTo = UnityEngine.Random.Range( (int) artifact.custom[ "Price-From" ], (int) artifact.custom[ "Price-To" ] );
-					Utilities.Remunerate( artifact.currency, priceTo );
+					int price = UnityEngine.Random.Range( (int) artifact.custom[ "Price-From" ], (int) artifact.custom[ "Price-To" ] );
+					Utilities.Remunerate( artifact.currency, price );
 					break;
 				case "amplify":
 					float percent = (float) artifact.custom[ "Percent" ];
@@ -1004,9 +1004,9 @@ public class Machine : MonoBehaviour {
 			}
 
 			DateTime current = System.DateTime.UtcNow;
-			DateTime br = DateTime.Parse( Broken( Machine.ID ) );
+			DateTime repaired = DateTime.Parse( Broken( Machine.ID ) );
 
-			TimeSpan time = br - current;
+			TimeSpan time = repaired - current;
 			int t = (int) time.TotalSeconds;
 			if ( t > 0 ) {
 				float fuel = UPGRADES[ "fuel_capacity" ] * ( 1f - t / (float) repair );

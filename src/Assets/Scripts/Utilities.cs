@@ -201,8 +201,8 @@ public static class Utilities {
 				if (item_reward.Owned) {
 					string reset = KeyValueStorage.GetValue(id + "_reset");
 					System.DateTime then = System.DateTime.Parse(reset);
-					int has_time = (int)(then - now).TotalSeconds;
-					if (has_time > 0) {
+					int then_time = (int)(then - now).TotalSeconds;
+					if (then_time > 0) {
 						return "Please wait some time";
 					}
 				}

@@ -61,10 +61,10 @@ public class Slot : MonoBehaviour
 			previous.End(false);
 		}
 		TILE = Utilities.HELP["Environments"][environment]["Slots"][id]["Type"].Value;
-		int x = Mathf.RoundToInt(0.5f - Utilities.MACHINE.position.y / 80) - 1;
-		if(x < 0)
-			x = 0;
-		int current = Mathf.FloorToInt(x/100);
+		int depth = Mathf.RoundToInt(0.5f - Utilities.MACHINE.position.y / 80) - 1;
+		if(depth < 0)
+			depth = 0;
+		int current = Mathf.FloorToInt(depth/100);
 		Utilities.INTERFACE.Loader("");
 		Utilities.INTERFACE.Loader(true);
 		
@@ -294,9 +294,9 @@ public class Slot : MonoBehaviour
 	public static void TileRead(Hashtable tiles, int x, int y, out int type, out int rotate)
 	{
 		string data = tiles[x+"-"+y].ToString();
-		int languagePos = data.IndexOf(":");
-		type = int.Parse(data.Substring(0,languagePos));
-		rotate = int.Parse(data.Substring(languagePos+1));
+		int separator = data.IndexOf(":");
+		type = int.Parse(data.Substring(0,separator));
+		rotate = int.Parse(data.Substring(separator+1));
 	}
 
 	public static void TileAdd(int level, int x, int y)
@@ -393,10 +393,10 @@ public class Slot : MonoBehaviour
 		if(string.IsNullOrEmpty(ID))
 			return;
 
-		int x = Mathf.RoundToInt(0.5f - Utilities.MACHINE.position.y / 80) - 1;
+		int depth = Mathf.RoundToInt(0.5f - Utilities.MACHINE.position.y / 80) - 1;
 
-		int yy = x % 100;
-		int current = Mathf.FloorToInt(x/100);
+		int yy = depth % 100;
+		int current = Mathf.FloorToInt(depth/100);
 		//delay loop generate land
 		float looper = Mathf.Abs(queue_from - queue_to);
 		if(looper > 0)

@@ -266,9 +266,9 @@ public class Player : MonoBehaviour
 	public static void History(List<string> items, bool save = false)
 	{
 		history = items;
-		string coord_storage = string.Join(",",items.ToArray());
+		string storage = string.Join(",",items.ToArray());
 		if(save)
-			Soomla.KeyValueStorage.SetValue("history",coord_storage);
+			Soomla.KeyValueStorage.SetValue("history",storage);
 	}
 
 	public static bool InHistory(string item)
