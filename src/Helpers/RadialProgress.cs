@@ -12,9 +12,7 @@ public class RadialProgress : MonoBehaviour
 
 	private void RemovePercent()
 	{
-		Vector3 position = new Vector3(0, 0, 0);
-
-		transform.Find("Value").localPosition = position;
+		transform.Find("Value").localPosition = Vector3.zero;
 		transform.Find("Value").GetComponent<Text>().alignment = TextAnchor.MiddleCenter;
 		transform.Find("Percent").GetComponent<Text>().text = string.Empty;
 	}

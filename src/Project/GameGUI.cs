@@ -546,7 +546,6 @@ public class GameGUI : MonoBehaviour
 
     void RewardProgress(Transform item, string id)
     {
-        JSONItem reward = Utilities.Reward(id);
         RadialProgress progress = item.Find("Progress").GetComponent<RadialProgress>();
         progress.value = Utilities.Rewarded(id);
     }
@@ -999,8 +998,7 @@ public class GameGUI : MonoBehaviour
         if (path != string.Empty)
             path = "/" + path;
 
-        Transform target = menu.Find("Pages" + path);
-            return target;
+        return menu.Find("Pages" + path);
     }
 
     public bool Menu()

@@ -155,9 +155,7 @@ public class Environment:MonoBehaviour {
             float g = Convert.ToInt32(rgb.Substring(2, 2), 16) / 255f;
             float b = Convert.ToInt32(rgb.Substring(4, 2), 16) / 255f;
 
-            Color color = new Color(r, g, b);
-
-            colors[i] = color;
+            colors[i] = new Color(r, g, b);
         }
 
         return colors;

@@ -172,7 +172,7 @@ public static class Utilities {
 			int then_time = (int)(then - now).TotalSeconds;
 			bool has_time = then_time > 0;
 			if (has_time) {
-				return ((float)then_time/(float)reward_reset);
+				return (float)then_time/reward_reset;
 			} else {
 				return 0f;
 			}
@@ -313,14 +313,12 @@ public static class Utilities {
 		INTERFACE.Completed();
 	}
 	private static void OnLoginFinished (UserProfile profile, string payload) {
-		string reward = string.Empty;
-			INTERFACE.SetSocial("Logout from Facebook");
-			reward = "facebook_login";
-		RewardIt(reward);
+		INTERFACE.SetSocial("Logout from Facebook");
+		RewardIt("facebook_login");
 		INTERFACE.RefreshRewards();
 	}
 	private static void OnLogoutFinished (Provider provider) {
-			INTERFACE.SetSocial("Login to Facebook");
+		INTERFACE.SetSocial("Login to Facebook");
 	}
 	#endregion
 }

@@ -111,7 +111,7 @@ public class Slot : MonoBehaviour
 		StoreInventory.EquipVirtualGood(environment+"_"+id);
 		//sync to level
 		Level level = (Level)Utilities.UNIVERSE.InnerWorldsMap[environment].InnerWorldsMap[environment+"_"+id];
-		altitude = (float)((World)level).GetSingleScore().GetTempScore();
+		altitude = (float)level.GetSingleScore().GetTempScore();
 		level.Start();
 	}
 

@@ -322,11 +322,7 @@ public class Player : MonoBehaviour
 	private void MoveCamera(bool animate = true)
 	{
 		Vector3 focus = camera.WorldToViewportPoint(Utilities.MACHINE.position);
-		Vector3 eye_view = new Vector3(
-			focus.x,
-			focus.y,
-			focus.z
-		);
+		Vector3 eye_view = focus;
 		eye_view.x = 0.5f;
 		eye_view.y = 0.5f;
 		Vector3 eye_diff = Utilities.MACHINE.position - camera.ViewportToWorldPoint(eye_view);
