@@ -1014,7 +1014,7 @@ public class GameGUI : MonoBehaviour
         Vector3 exits = Vector3.zero;
         if (visible)
         {
-            Screen.sleepTimeout = -2;
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
             if (Warning())
                 Warning(false);
 
@@ -1025,7 +1025,7 @@ public class GameGUI : MonoBehaviour
         }
         else
         {
-            Screen.sleepTimeout = -1;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
             target.x = -Utilities.WIDTH;
             exits.y = Utilities.HEIGHT / 2 - 20f;
             balances.GetComponent<AnimationExtended>().AnimatePosition(exits, 0.4f, false, true);
@@ -1340,7 +1340,7 @@ public class GameGUI : MonoBehaviour
     {
         Utilities.Initialize();
 
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
 
     void Update()

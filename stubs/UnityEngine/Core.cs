@@ -1,4 +1,4 @@
-// Stand-in for Unity's core (UnityEngine): Object, GameObject, Component, Transform, RectTransform, behaviours, Resources, Application, Screen, Input, Time.
+// Stand-in for Unity's core (UnityEngine): Object, GameObject, Component, Transform, RectTransform, behaviours, Resources, Application, Screen, SleepTimeout, Input, Time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -264,6 +264,11 @@ namespace UnityEngine
     {
         public static int width = 480, height = 800, sleepTimeout;
         public static float dpi = 160f;
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1, SystemSetting = -2;
     }
 
     public enum KeyCode { Escape = 27 }

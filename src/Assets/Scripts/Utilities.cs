@@ -255,9 +255,9 @@ public static class Utilities {
 	#region SOOMLA events
 	private static void OnSoomlaStoreInitialized () {
 		VirtualItemReward free_voucher;
-		free_voucher = new VirtualItemReward("free_vouchers", "First vouchers", "voucher", 10);
+		free_voucher = new VirtualItemReward("free_vouchers", "First vouchers", "voucher", Player.VOUCHERS);
 		VirtualItemReward free_money;
-		free_money = new VirtualItemReward("free_money", "First coins", "money", 100);
+		free_money = new VirtualItemReward("free_money", "First coins", "money", Player.MONEY);
 		if (!free_voucher.Owned) {
 			free_voucher.Give();
 		}
