@@ -1,4 +1,4 @@
-// Job 13: the machine breaks down and is repaired.
+// The machine breaks down and is repaired.
 public class BreakdownTests
 {
     const string Broken = "Broken machine | Wait to repair your machine | 00:";

@@ -1,4 +1,4 @@
-// Jobs 6, 7 and 8: the gas station, the storage and the shop.
+// The gas station, the storage and the shop.
 public class BuildingTests
 {
     [Fact]

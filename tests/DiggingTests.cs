@@ -1,4 +1,4 @@
-// Jobs 4, 5 and 9: drilling, deeper levels, the inventory's explosives and tools.
+// Drilling, deeper levels, the inventory's explosives and tools.
 public class DiggingTests
 {
     [Fact]

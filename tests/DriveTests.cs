@@ -1,4 +1,4 @@
-// Jobs 3 and 16: driving and flying, the scenery.
+// Driving and flying, the scenery.
 public class DriveTests
 {
     [Fact]

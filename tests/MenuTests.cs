@@ -1,4 +1,4 @@
-// Jobs 10, 11 and 12: my cargo, settings, more cash.
+// My cargo, settings, more cash.
 public class MenuTests
 {
     [Fact]

@@ -1,4 +1,4 @@
-// Jobs 1, 2, 14 and 15: first start, tutorial, save and resume, quit.
+// First start, tutorial, save and resume, quit.
 public class StartTests
 {
     [Fact]
