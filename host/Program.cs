@@ -200,7 +200,7 @@ static class Program
         return root.Find(path).GetComponent<Text>().text;
     }
 
-    static string X(string path)
+    static string Position(string path)
     {
         GameObject o = GameObject.Find(path);
         return o == null ? "-" : Mathf.RoundToInt(o.transform.position.x) + "," + Mathf.RoundToInt(o.transform.position.y);
@@ -228,8 +228,9 @@ static class Program
             Line("cargo", gui.screenCargo.fillAmount.ToString("0.00"));
             Vector3 position = Utilities.MACHINE.position;
             Line("machine", Mathf.RoundToInt(position.x) + " " + Mathf.RoundToInt(position.y));
-            Line("scenery", "clouds " + X("Environment/Cloud-0") + " " + X("Environment/Cloud-1") + " | terrains " + X("Player/Terrains/Terrain-0")
-                + " " + X("Player/Terrains/Terrain-1") + " | sky " + Hex(Utilities.SKY) + " | shell " + Hex(Utilities.SHELL));
+            Line("scenery", "clouds " + Position("Environment/Cloud-0") + " " + Position("Environment/Cloud-1")
+                + " | terrains " + Position("Player/Terrains/Terrain-0") + " " + Position("Player/Terrains/Terrain-1")
+                + " | sky " + Hex(Utilities.SKY) + " | shell " + Hex(Utilities.SHELL));
             if (gui.Loader())
                 Line("loader", Text(gui.loader, "Progress/Value") + "% " + Text(gui.loader, "Status"));
             if (gui.Button())

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 static class Scene
 {
     // Finds or makes each object of the path under root.
-    static Transform P(Transform root, string path)
+    static Transform Child(Transform root, string path)
     {
         Transform t = root;
         foreach (string name in path.Split('/'))
@@ -22,9 +22,9 @@ static class Scene
         return t;
     }
 
-    static T C<T>(Transform t) where T : Component, new() { return t.gameObject.AddComponent<T>(); }
+    static T Add<T>(Transform t) where T : Component, new() { return t.gameObject.AddComponent<T>(); }
 
-    static Transform R(string name) { return new GameObject(name).transform; }
+    static Transform Root(string name) { return new GameObject(name).transform; }
 
     static Transform Prefab(string path)
     {
@@ -33,25 +33,25 @@ static class Scene
         return o.transform;
     }
 
-    static Transform A(Transform t, bool rect = true, bool graphic = false)
+    static Transform Animated(Transform t, bool rect = true, bool graphic = false)
     {
-        AnimationExtended a = C<AnimationExtended>(t);
+        AnimationExtended a = Add<AnimationExtended>(t);
         a.rect = rect;
         a.graphic = graphic;
         return t;
     }
 
-    static Text T(Transform root, string path) { return C<Text>(P(root, path)); }
+    static Text AddText(Transform root, string path) { return Add<Text>(Child(root, path)); }
 
-    static Image I(Transform root, string path) { return C<Image>(P(root, path)); }
+    static Image AddImage(Transform root, string path) { return Add<Image>(Child(root, path)); }
 
     static Transform Radial(Transform root, string path)
     {
-        Transform t = P(root, path);
-        I(t, "Radial").fillAmount = 0;
-        T(t, "Value");
-        T(t, "Percent");
-        C<RadialProgress>(t);
+        Transform t = Child(root, path);
+        AddImage(t, "Radial").fillAmount = 0;
+        AddText(t, "Value");
+        AddText(t, "Percent");
+        Add<RadialProgress>(t);
         return t;
     }
 
@@ -60,52 +60,52 @@ static class Scene
     public static GameGUI Build()
     {
         Transform g = new GameObject("GUI").transform;
-        GameGUI gui = C<GameGUI>(g);
+        GameGUI gui = Add<GameGUI>(g);
         JSONNode help = JSON.Parse((Resources.Load("Texts/Help") as TextAsset).text);
 
         // Prefabs and controllers
         Transform item = Prefab("Prefabs/Item");
-        C<Button>(item);
-        T(item, "Title");
-        T(item, "Description");
-        I(item, "Icon");
-        I(item, "Price/Icon");
-        T(item, "Price/Value");
+        Add<Button>(item);
+        AddText(item, "Title");
+        AddText(item, "Description");
+        AddImage(item, "Icon");
+        AddImage(item, "Price/Icon");
+        AddText(item, "Price/Value");
         Radial(item, "Progress");
         gui.itemPrefab = item;
 
         Transform info = Prefab("Prefabs/Info");
-        I(info, "Icon");
-        T(info, "Title");
-        T(info, "Description");
+        AddImage(info, "Icon");
+        AddText(info, "Title");
+        AddText(info, "Description");
         gui.infoPrefab = info;
 
         gui.pointPrefab = Prefab("Prefabs/Point");
-        C<Image>(gui.pointPrefab);
+        Add<Image>(gui.pointPrefab);
 
         gui.tutorials = new[] { "drill", "fuel", "hull", "cargo", "cash", "records", "gas_station", "inventory", "settings" };
         Transform tutorial = Prefab("Prefabs/Tutorial");
-        C<Image>(tutorial);
-        C<Button>(tutorial);
-        A(tutorial, true, true);
-        A(I(tutorial, "Next").transform, true, true);
+        Add<Image>(tutorial);
+        Add<Button>(tutorial);
+        Animated(tutorial, true, true);
+        Animated(AddImage(tutorial, "Next").transform, true, true);
         foreach (string step in gui.tutorials)
-            P(tutorial, step).gameObject.SetActive(false);
-        I(tutorial, "drill/Image-Left");
-        I(tutorial, "drill/Image-Right");
+            Child(tutorial, step).gameObject.SetActive(false);
+        AddImage(tutorial, "drill/Image-Left");
+        AddImage(tutorial, "drill/Image-Right");
 
-        T(Prefab("Prefabs/Market"), "Status");
+        AddText(Prefab("Prefabs/Market"), "Status");
 
         Transform tile = Prefab("Prefabs/Tile");
-        C<Tile>(tile);
-        C<SpriteRenderer>(tile);
-        C<BoxCollider2D>(tile).size = new Vector2(80, 80);
+        Add<Tile>(tile);
+        Add<SpriteRenderer>(tile);
+        Add<BoxCollider2D>(tile).size = new Vector2(80, 80);
 
         foreach (string type in help["Tiles"].Keys)
         {
             Transform particle = Prefab("Prefabs/Tiles/" + type + "-Particle");
-            C<ParticleSystem>(particle);
-            C<ParticleSystemRenderer>(particle);
+            Add<ParticleSystem>(particle);
+            Add<ParticleSystemRenderer>(particle);
             Resources.Register("Controllers/Tiles/" + type, new AnimatorController().AddState("Explode", null, "Explode"));
         }
         foreach (string machine in help["Machines"].Keys)
@@ -116,62 +116,62 @@ static class Scene
                 .AddState("Fly", "Fly").AddLoop("Fly", "FlyLoop"));
 
         // GUI
-        P(g, "Area");
-        Transform button = A(T(g, "Button").transform);
+        Child(g, "Area");
+        Transform button = Animated(AddText(g, "Button").transform);
         button.localPosition = new Vector3(0, -9999, 0);
         gui.button = button.gameObject;
-        Image bulb = I(g, "Bulb");
+        Image bulb = AddImage(g, "Bulb");
         bulb.color = new Color(1, 1, 1, 0);
-        gui.bulb = A(bulb.transform, true, true).gameObject;
+        gui.bulb = Animated(bulb.transform, true, true).gameObject;
 
-        gui.balances = A(P(g, "Balances"));
-        gui.board = A(I(gui.balances, "Board").transform, true, true).gameObject;
-        gui.screenFuel = I(gui.balances, "Fuel");
-        gui.screenHull = I(gui.balances, "Hull");
-        gui.screenMoney = T(gui.balances, "Player-Cash/Money");
-        gui.screenVouchers = T(gui.balances, "Player-Cash/Vouchers");
-        gui.screenScore = T(gui.balances, "Player-Records/Score");
-        gui.screenAltitude = T(gui.balances, "Player-Records/Altitude");
+        gui.balances = Animated(Child(g, "Balances"));
+        gui.board = Animated(AddImage(gui.balances, "Board").transform, true, true).gameObject;
+        gui.screenFuel = AddImage(gui.balances, "Fuel");
+        gui.screenHull = AddImage(gui.balances, "Hull");
+        gui.screenMoney = AddText(gui.balances, "Player-Cash/Money");
+        gui.screenVouchers = AddText(gui.balances, "Player-Cash/Vouchers");
+        gui.screenScore = AddText(gui.balances, "Player-Records/Score");
+        gui.screenAltitude = AddText(gui.balances, "Player-Records/Altitude");
 
-        gui.interaction = A(P(g, "Interaction"));
+        gui.interaction = Animated(Child(g, "Interaction"));
         foreach (string name in new[] { "Settings", "My-Inventory", "Drill-Left", "Drill-Right" })
-            P(gui.interaction, name);
-        gui.screenCargo = I(gui.interaction, "Radial-Cargo");
+            Child(gui.interaction, name);
+        gui.screenCargo = AddImage(gui.interaction, "Radial-Cargo");
 
-        gui.popup = A(P(g, "Popup"));
-        T(gui.popup, "Text");
+        gui.popup = Animated(Child(g, "Popup"));
+        AddText(gui.popup, "Text");
 
-        gui.warning = A(P(g, "Warning"));
+        gui.warning = Animated(Child(g, "Warning"));
         foreach (string name in new[] { "Title", "Content", "Timer", "Offert/Pay/Value" })
-            T(gui.warning, name);
-        I(gui.warning, "Offert/Pay/Icon");
+            AddText(gui.warning, name);
+        AddImage(gui.warning, "Offert/Pay/Icon");
 
-        gui.loader = P(g, "Loader");
-        T(gui.loader, "Title").text = "Nematode";
-        I(gui.loader, "Progress/Circle");
-        I(gui.loader, "Progress/Radial");
-        T(gui.loader, "Progress/Value");
-        T(gui.loader, "Progress/Percent").text = "%";
-        T(gui.loader, "Status");
+        gui.loader = Child(g, "Loader");
+        AddText(gui.loader, "Title").text = "Nematode";
+        AddImage(gui.loader, "Progress/Circle");
+        AddImage(gui.loader, "Progress/Radial");
+        AddText(gui.loader, "Progress/Value");
+        AddText(gui.loader, "Progress/Percent").text = "%";
+        AddText(gui.loader, "Status");
 
-        Transform menu = gui.menu = A(P(g, "Menu"));
-        T(menu, "Title");
-        I(menu, "Separator");
-        gui.menuMoney = T(menu, "Balance/Money");
-        gui.menuVouchers = T(menu, "Balance/Vouchers");
-        T(menu, "Return/Label");
-        Transform pages = P(menu, "Pages");
+        Transform menu = gui.menu = Animated(Child(g, "Menu"));
+        AddText(menu, "Title");
+        AddImage(menu, "Separator");
+        gui.menuMoney = AddText(menu, "Balance/Money");
+        gui.menuVouchers = AddText(menu, "Balance/Vouchers");
+        AddText(menu, "Return/Label");
+        Transform pages = Child(menu, "Pages");
         foreach (string name in new[] { "settings", "more_cash", "shop", "inventory", "quit" })
-            A(P(pages, name));
-        T(pages, "settings/Section-0/Scroll/Content/Facebook/Text").text = "Login to Facebook";
+            Animated(Child(pages, name));
+        AddText(pages, "settings/Section-0/Scroll/Content/Facebook/Text").text = "Login to Facebook";
         Radial(pages, "settings/Section-0/Scroll/Content/Mute/Progress");
-        HorizontalScroll scroll = C<HorizontalScroll>(P(pages, "settings/Section-1/Scroll"));
-        scroll.content = A(P(scroll.transform, "Content")).GetComponent<RectTransform>();
-        scroll.points = P(pages, "settings/Section-1/Points");
+        HorizontalScroll scroll = Add<HorizontalScroll>(Child(pages, "settings/Section-1/Scroll"));
+        scroll.content = Animated(Child(scroll.transform, "Content")).GetComponent<RectTransform>();
+        scroll.points = Child(pages, "settings/Section-1/Points");
         foreach (string path in new[] { "more_cash/Section-0/Scroll/Content/Items", "inventory/Section-0/Scroll/Content/Items",
             "more_cash/Section-0/Scroll/Content/Area", "inventory/Section-0/Scroll/Content/Area", "shop/Section-0/Scroll/Content",
             "shop/Section-1/Scroll/Content/Area", "inventory/Section-1/Scroll/Content/Area" })
-            P(pages, path);
+            Child(pages, path);
 
         gui.phrases = new[] { "Great", "Well done", "Good choice", "Nice purchase", "Awesome" };
         gui.statuses = new[] { "Calibrating the drill", "Measuring the rocks", "Warming up the engine", "Counting the minerals" };
@@ -182,33 +182,33 @@ static class Scene
         gui.audioDing = Clip("ding");
 
         // World
-        R("Environment");
-        C<SpriteRenderer>(R("Sky"));
-        C<SpriteRenderer>(R("Shell"));
+        Root("Environment");
+        Add<SpriteRenderer>(Root("Sky"));
+        Add<SpriteRenderer>(Root("Shell"));
 
-        Transform m = R("Machine");
-        C<Rigidbody2D>(m);
-        C<BoxCollider2D>(m).size = new Vector2(60, 60);
-        A(m, false);
-        Transform graphic = P(m, "Graphic");
-        C<Animator>(graphic);
-        C<SpriteRenderer>(graphic);
-        A(graphic, false).localPosition = new Vector3(-13, 0, 0);
-        C<MachineGraphic>(graphic).smoke = C<ParticleSystem>(P(graphic, "Smoke"));
-        C<Machine>(m).exhaust = C<ParticleSystem>(P(m, "Exhaust"));
+        Transform m = Root("Machine");
+        Add<Rigidbody2D>(m);
+        Add<BoxCollider2D>(m).size = new Vector2(60, 60);
+        Animated(m, false);
+        Transform graphic = Child(m, "Graphic");
+        Add<Animator>(graphic);
+        Add<SpriteRenderer>(graphic);
+        Animated(graphic, false).localPosition = new Vector3(-13, 0, 0);
+        Add<MachineGraphic>(graphic).smoke = Add<ParticleSystem>(Child(graphic, "Smoke"));
+        Add<Machine>(m).exhaust = Add<ParticleSystem>(Child(m, "Exhaust"));
 
-        C<Slot>(R("Slot"));
-        Transform gap = R("Gap");
+        Add<Slot>(Root("Slot"));
+        Transform gap = Root("Gap");
         for (int i = 0; i < 4; i++)
-            C<SpriteRenderer>(P(gap, "Level-" + i)).gameObject.SetActive(false);
+            Add<SpriteRenderer>(Child(gap, "Level-" + i)).gameObject.SetActive(false);
 
-        Transform player = R("Player");
-        C<Camera>(player);
-        C<Player>(player);
-        C<Environment>(player).step = 1000;
+        Transform player = Root("Player");
+        Add<Camera>(player);
+        Add<Player>(player);
+        Add<Environment>(player).step = 1000;
         for (int i = 0; i < 11; i++)
-            C<AudioSource>(player);
-        P(player, "Terrains");
+            Add<AudioSource>(player);
+        Child(player, "Terrains");
         return gui;
     }
 }
